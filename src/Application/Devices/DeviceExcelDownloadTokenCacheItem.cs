@@ -1,0 +1,9 @@
+using System;
+
+namespace Ixtetor.Galralin.IdentityDevice.Devices;
+
+[Serializable]
+public class DeviceExcelDownloadTokenCacheItem
+{
+    public string Token { get; set; }
+}

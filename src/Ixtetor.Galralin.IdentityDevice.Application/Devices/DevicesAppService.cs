@@ -169,7 +169,7 @@ public class DevicesAppService : ApplicationService, IDevicesAppService
 
         var devices = await _deviceRepository.GetListAsync(
             input.FilterText, input.UserId, input.DeviceId, input.Name, input.Os, input.Model,
-            input.Type, input.IsActive, input.FromDate, input.ToDate, input.OtherInfo, int.MaxValue, 0).ConfigureAwait(false);
+            input.Type, input.IsActive, input.FromDate, input.ToDate, input.Sorting, int.MaxValue, 0).ConfigureAwait(false);
 
         var items = ObjectMapper.Map<List<Device>, List<DeviceExcelDto>>(devices);
 

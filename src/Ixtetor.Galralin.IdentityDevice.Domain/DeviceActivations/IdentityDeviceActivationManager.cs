@@ -1,0 +1,5 @@
+namespace Ixtetor.Galralin.IdentityDevice.Devices;
+
+public class IdentityDeviceActivationManager
+{
+}

@@ -1,0 +1,5 @@
+namespace Ixtetor.Galralin.IdentityDevice.Localization;
+
+public class IdentityDeviceResource
+{
+}

@@ -19,11 +19,9 @@ public class EfCoreDeviceActivationRepository(IdentityDeviceDbContext dbContext)
             .OrderBy(string.IsNullOrWhiteSpace(sorting) ? "CreationTime desc" : sorting).Skip(skipCount).Take(maxResultCount).ToListAsync();
     }
 
-    public virtual async Task<long> GetCountAsync(string filterText, Guid? userId, string deviceId, string deviceName, string deviceOs,
-        string deviceModel, string deviceType, string refId, string status, DateTime? fromDate, DateTime? toDate)
-    {
-        return await ApplyFilter(filterText, userId, deviceId, deviceName, deviceOs, deviceModel, deviceType, refId, status, fromDate, toDate).LongCountAsync();
-    }
+    public virtual Task<long> GetCountAsync(string filterText, Guid? userId, string deviceId, string deviceName, string deviceOs,
+        string deviceModel, string deviceType, string refId, string status, DateTime? fromDate, DateTime? toDate) =>
+        ApplyFilter(filterText, userId, deviceId, deviceName, deviceOs, deviceModel, deviceType, refId, status, fromDate, toDate).LongCountAsync();
 
     protected virtual IQueryable<DeviceActivation> ApplyFilter(string filterText, Guid? userId, string deviceId, string deviceName, string deviceOs,
         string deviceModel, string deviceType, string refId, string status, DateTime? fromDate, DateTime? toDate)

@@ -19,11 +19,9 @@ public class EfCoreDeviceRepository(IdentityDeviceDbContext dbContext)
             .OrderBy(string.IsNullOrWhiteSpace(sorting) ? "CreationTime desc" : sorting).Skip(skipCount).Take(maxResultCount).ToListAsync();
     }
 
-    public virtual async Task<long> GetCountAsync(string filterText, Guid? userId, string deviceId, string name, string os, string model,
-        string type, bool? isActive, DateTime? fromDate, DateTime? toDate)
-    {
-        return await ApplyFilter(filterText, userId, deviceId, name, os, model, type, isActive, fromDate, toDate).LongCountAsync();
-    }
+    public virtual Task<long> GetCountAsync(string filterText, Guid? userId, string deviceId, string name, string os, string model,
+        string type, bool? isActive, DateTime? fromDate, DateTime? toDate) =>
+        ApplyFilter(filterText, userId, deviceId, name, os, model, type, isActive, fromDate, toDate).LongCountAsync();
 
     public virtual async Task ActivateAsync(Guid id, bool isActive)
     {

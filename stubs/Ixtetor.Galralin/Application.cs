@@ -27,13 +27,14 @@ namespace Ixtetor.Galralin.Application
     {
         public override void ConfigureServices(ServiceConfigurationContext context)
         {
-            context.Services.AddDistributedMemoryCache();
-            context.Services.AddSingleton(typeof(IDistributedCache<,>), typeof(DistributedCache<,>));
-            context.Services.AddSingleton<SettingStore>();
-            context.Services.AddSingleton<ISettingProvider>(x => x.GetRequiredService<SettingStore>());
-            context.Services.AddSingleton<ISettingManager>(x => x.GetRequiredService<SettingStore>());
-            context.Services.AddSingleton<IIdentityUserIntegrationService, ConfigurationIdentityUserIntegrationService>();
-            context.Services.AddGalralinHttp();
+            var services = context.Services;
+            services.AddDistributedMemoryCache();
+            services.AddSingleton(typeof(IDistributedCache<,>), typeof(DistributedCache<,>));
+            services.AddSingleton<SettingStore>();
+            services.AddSingleton<ISettingProvider>(x => x.GetService<SettingStore>());
+            services.AddSingleton<ISettingManager>(x => x.GetService<SettingStore>());
+            services.AddSingleton<IIdentityUserIntegrationService, ConfigurationIdentityUserIntegrationService>();
+            services.AddGalralinHttp();
         }
     }
 }
@@ -95,29 +96,29 @@ namespace Ixtetor.Galralin.AutoMapper
 
     public class GalralinAutoMapperOptions
     {
-        public List<Assembly> Assemblies { get; } = new();
-        public bool Validate { get; set; }
+        private readonly List<Assembly> _assemblies = new();
+        private bool _validate;
 
         public void AddMaps<TModule>(bool validate = false)
         {
-            Assemblies.Add(typeof(TModule).Assembly);
-            Validate |= validate;
+            _assemblies.Add(typeof(TModule).Assembly);
+            _validate |= validate;
         }
-    }
 
-    public class AutoMapperObjectMapper : IObjectMapper
-    {
-        private readonly IMapper _mapper;
-
-        public AutoMapperObjectMapper(IOptions<GalralinAutoMapperOptions> options)
+        public IMapper CreateMapper()
         {
-            var configuration = new MapperConfiguration(x => x.AddMaps(options.Value.Assemblies));
-            if (options.Value.Validate)
+            var configuration = new MapperConfiguration(x => x.AddMaps(_assemblies));
+            if (_validate)
             {
                 configuration.AssertConfigurationIsValid();
             }
-            _mapper = configuration.CreateMapper();
+            return configuration.CreateMapper();
         }
+    }
+
+    public class AutoMapperObjectMapper(IOptions<GalralinAutoMapperOptions> options) : IObjectMapper
+    {
+        private readonly IMapper _mapper = options.Value.CreateMapper();
 
         public TDestination Map<TSource, TDestination>(TSource source) => _mapper.Map<TSource, TDestination>(source);
     }

@@ -1,5 +1,4 @@
 // Stand-in for Galralin's HTTP layer: app services as controllers, sign-in by the X-User header, permissions, errors.
-using System;
 using System.Linq;
 using System.Reflection;
 using System.Security.Claims;
@@ -43,7 +42,7 @@ public class ApplicationServiceControllerFeatureProvider : ControllerFeatureProv
 {
     protected override bool IsController(TypeInfo typeInfo)
     {
-        return typeof(IApplicationService).IsAssignableFrom(typeInfo) && typeInfo.IsClass && !typeInfo.IsAbstract && typeInfo.IsPublic;
+        return typeof(IApplicationService).IsAssignableFrom(typeInfo) && !typeInfo.IsAbstract;
     }
 }
 
@@ -68,9 +67,9 @@ public class ApplicationServiceConvention : IApplicationModelConvention
     }
 }
 
-public class GalralinHttpFilter : IExceptionFilter, IResultFilter
+public class GalralinHttpFilter : ActionFilterAttribute
 {
-    public void OnException(ExceptionContext context)
+    public override void OnActionExecuted(ActionExecutedContext context)
     {
         int? status = context.Exception switch
         {
@@ -84,18 +83,10 @@ public class GalralinHttpFilter : IExceptionFilter, IResultFilter
             context.Result = new ObjectResult(new { error = context.Exception.Message }) { StatusCode = status };
             context.ExceptionHandled = true;
         }
-    }
-
-    public void OnResultExecuting(ResultExecutingContext context)
-    {
         if (context.Result is ObjectResult { Value: IRemoteStreamContent content })
         {
             context.Result = new FileStreamResult(content.GetStream(), content.ContentType) { FileDownloadName = content.FileName };
         }
-    }
-
-    public void OnResultExecuted(ResultExecutedContext context)
-    {
     }
 }
 

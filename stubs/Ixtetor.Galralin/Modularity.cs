@@ -9,7 +9,7 @@ namespace Ixtetor.Galralin.Modularity;
 
 public abstract class GalralinModule
 {
-    private ServiceConfigurationContext _context;
+    internal ServiceConfigurationContext Context { get; set; }
 
     public virtual void ConfigureServices(ServiceConfigurationContext context)
     {
@@ -17,22 +17,7 @@ public abstract class GalralinModule
 
     protected void Configure<TOptions>(Action<TOptions> configureOptions) where TOptions : class
     {
-        _context.Services.Configure(configureOptions);
-    }
-
-    internal static void Load(Type moduleType, ServiceConfigurationContext context, HashSet<Type> loaded)
-    {
-        if (!loaded.Add(moduleType))
-        {
-            return;
-        }
-        foreach (var dependency in moduleType.GetCustomAttributes<DependsOnAttribute>().SelectMany(x => x.Types))
-        {
-            Load(dependency, context, loaded);
-        }
-        var module = (GalralinModule)Activator.CreateInstance(moduleType);
-        module._context = context;
-        module.ConfigureServices(context);
+        Context.Services.Configure(configureOptions);
     }
 }
 
@@ -47,10 +32,24 @@ public class ServiceConfigurationContext(IServiceCollection services)
     public IServiceCollection Services { get; } = services;
 }
 
-public static class GalralinModuleExtensions
+public static class GalralinModuleLoader
 {
     public static void AddGalralinModule<TModule>(this IServiceCollection services) where TModule : GalralinModule
     {
-        GalralinModule.Load(typeof(TModule), new ServiceConfigurationContext(services), new HashSet<Type>());
+        Load(typeof(TModule), new ServiceConfigurationContext(services), new HashSet<Type>());
+    }
+
+    private static void Load(Type moduleType, ServiceConfigurationContext context, HashSet<Type> loaded)
+    {
+        if (loaded.Add(moduleType))
+        {
+            foreach (var dependency in moduleType.GetCustomAttributes<DependsOnAttribute>().SelectMany(x => x.Types))
+            {
+                Load(dependency, context, loaded);
+            }
+            var module = (GalralinModule)Activator.CreateInstance(moduleType);
+            module.Context = context;
+            module.ConfigureServices(context);
+        }
     }
 }

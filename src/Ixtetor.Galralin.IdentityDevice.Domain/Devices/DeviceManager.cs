@@ -3,18 +3,11 @@ using System.Threading.Tasks;
 
 namespace Ixtetor.Galralin.IdentityDevice.Devices;
 
-public class DeviceManager
+public class DeviceManager(IDeviceRepository deviceRepository)
 {
-    private readonly IDeviceRepository _deviceRepository;
-
-    public DeviceManager(IDeviceRepository deviceRepository)
-    {
-        _deviceRepository = deviceRepository;
-    }
-
     public virtual async Task<Device> CreateAsync(Guid userId, string deviceId, string name, string os, string model, string type, bool isActive, string otherInfo, string apnToken)
     {
-        return await _deviceRepository.InsertAsync(new Device
+        return await deviceRepository.InsertAsync(new Device
         {
             UserId = userId, DeviceId = deviceId, Name = name, Os = os, Model = model, Type = type,
             IsActive = isActive, OtherInfo = otherInfo, ApnToken = apnToken, CreationTime = DateTime.Now
@@ -23,7 +16,7 @@ public class DeviceManager
 
     public virtual async Task<Device> UpdateAsync(Guid id, string name, string os, string model, string type, bool isActive, string otherInfo, string concurrencyStamp)
     {
-        var device = await _deviceRepository.GetAsync(id);
+        var device = await deviceRepository.GetAsync(id);
         device.Name = name;
         device.Os = os;
         device.Model = model;
@@ -31,15 +24,15 @@ public class DeviceManager
         device.IsActive = isActive;
         device.OtherInfo = otherInfo;
         device.ConcurrencyStamp = concurrencyStamp ?? device.ConcurrencyStamp;
-        return await _deviceRepository.UpdateAsync(device);
+        return await deviceRepository.UpdateAsync(device);
     }
 
     public virtual async Task SetMainAsync(Device device)
     {
-        foreach (var userDevice in await _deviceRepository.GetListAsync(userId: device.UserId))
+        foreach (var userDevice in await deviceRepository.GetListAsync(userId: device.UserId))
         {
             userDevice.IsMain = userDevice.Id == device.Id;
         }
-        await _deviceRepository.UpdateAsync(device);
+        await deviceRepository.UpdateAsync(device);
     }
 }

@@ -12,12 +12,10 @@ namespace Ixtetor.Galralin.IdentityDevice.EntityFrameworkCore;
 public class EfCoreDeviceActivationRepository(IdentityDeviceDbContext dbContext)
     : EfCoreRepository<IdentityDeviceDbContext, DeviceActivation, Guid>(dbContext), IDeviceActivationRepository
 {
-    public virtual async Task<List<DeviceActivation>> GetListAsync(string filterText, Guid? userId, string deviceId, string deviceName, string deviceOs,
-        string deviceModel, string deviceType, string refId, string status, DateTime? fromDate, DateTime? toDate, string sorting, int maxResultCount, int skipCount)
-    {
-        return await ApplyFilter(filterText, userId, deviceId, deviceName, deviceOs, deviceModel, deviceType, refId, status, fromDate, toDate)
+    public virtual Task<List<DeviceActivation>> GetListAsync(string filterText, Guid? userId, string deviceId, string deviceName, string deviceOs,
+        string deviceModel, string deviceType, string refId, string status, DateTime? fromDate, DateTime? toDate, string sorting, int maxResultCount, int skipCount) =>
+        ApplyFilter(filterText, userId, deviceId, deviceName, deviceOs, deviceModel, deviceType, refId, status, fromDate, toDate)
             .OrderBy(string.IsNullOrWhiteSpace(sorting) ? "CreationTime desc" : sorting).Skip(skipCount).Take(maxResultCount).ToListAsync();
-    }
 
     public virtual Task<long> GetCountAsync(string filterText, Guid? userId, string deviceId, string deviceName, string deviceOs,
         string deviceModel, string deviceType, string refId, string status, DateTime? fromDate, DateTime? toDate) =>

@@ -12,12 +12,10 @@ namespace Ixtetor.Galralin.IdentityDevice.EntityFrameworkCore;
 public class EfCoreDeviceRepository(IdentityDeviceDbContext dbContext)
     : EfCoreRepository<IdentityDeviceDbContext, Device, Guid>(dbContext), IDeviceRepository
 {
-    public virtual async Task<List<Device>> GetListAsync(string filterText, Guid? userId, string deviceId, string name, string os, string model,
-        string type, bool? isActive, DateTime? fromDate, DateTime? toDate, string sorting, int maxResultCount, int skipCount)
-    {
-        return await ApplyFilter(filterText, userId, deviceId, name, os, model, type, isActive, fromDate, toDate)
+    public virtual Task<List<Device>> GetListAsync(string filterText, Guid? userId, string deviceId, string name, string os, string model,
+        string type, bool? isActive, DateTime? fromDate, DateTime? toDate, string sorting, int maxResultCount, int skipCount) =>
+        ApplyFilter(filterText, userId, deviceId, name, os, model, type, isActive, fromDate, toDate)
             .OrderBy(string.IsNullOrWhiteSpace(sorting) ? "CreationTime desc" : sorting).Skip(skipCount).Take(maxResultCount).ToListAsync();
-    }
 
     public virtual Task<long> GetCountAsync(string filterText, Guid? userId, string deviceId, string name, string os, string model,
         string type, bool? isActive, DateTime? fromDate, DateTime? toDate) =>

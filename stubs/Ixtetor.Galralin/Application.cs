@@ -1,4 +1,4 @@
-// Stand-in for Galralin's application layer: services, DTOs, object mapping on AutoMapper, cache, stream content, settings.
+// Stand-in for Galralin's application layer: services, DTOs, AutoMapper, cache, stream content (sent as a file download), settings.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -16,6 +16,8 @@ using Ixtetor.Galralin.Modularity;
 using Ixtetor.Galralin.ObjectMapping;
 using Ixtetor.Galralin.SettingManagement;
 using Ixtetor.Galralin.Settings;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.DependencyInjection;
@@ -34,7 +36,13 @@ namespace Ixtetor.Galralin.Application
             services.AddSingleton<ISettingProvider>(x => x.GetService<SettingStore>());
             services.AddSingleton<ISettingManager>(x => x.GetService<SettingStore>());
             services.AddSingleton<IIdentityUserIntegrationService, ConfigurationIdentityUserIntegrationService>();
-            services.AddGalralinHttp();
+            services.AddControllers(x =>
+            {
+                x.Conventions.Add(new ApplicationServiceConvention());
+                x.Filters.Add<GalralinHttpFilter>();
+            });
+            services.AddAuthentication("X-User").AddScheme<AuthenticationSchemeOptions, UserHeaderAuthenticationHandler>("X-User", null);
+            services.AddSingleton<IAuthorizationPolicyProvider, PermissionPolicyProvider>();
         }
     }
 }
@@ -45,6 +53,7 @@ namespace Ixtetor.Galralin.Application.Services
     {
     }
 
+    [Controller]
     public abstract class ApplicationService : IApplicationService
     {
         [ControllerContext]
@@ -170,16 +179,14 @@ namespace Ixtetor.Galralin.Content
 {
     public interface IRemoteStreamContent
     {
-        string FileName { get; }
-        string ContentType { get; }
-        Stream GetStream();
     }
 
-    public class RemoteStreamContent(Stream stream, string fileName, string contentType) : IRemoteStreamContent
+    public class RemoteStreamContent : FileStreamResult, IRemoteStreamContent
     {
-        public string FileName => fileName;
-        public string ContentType => contentType;
-        public Stream GetStream() => stream;
+        public RemoteStreamContent(Stream stream, string fileName, string contentType) : base(stream, contentType)
+        {
+            FileDownloadName = fileName;
+        }
     }
 }
 

@@ -1,12 +1,9 @@
 // Stand-in for Galralin's HTTP layer: app services as controllers, sign-in by the X-User header, permissions, errors.
 using System.Linq;
-using System.Reflection;
 using System.Security.Claims;
 using System.Text.Encodings.Web;
 using System.Threading.Tasks;
-using Ixtetor.Galralin.Application.Services;
 using Ixtetor.Galralin.Authorization;
-using Ixtetor.Galralin.Content;
 using Ixtetor.Galralin.Domain.Repositories;
 using Ixtetor.Galralin.Identity.Integration;
 using Microsoft.AspNetCore.Authentication;
@@ -14,37 +11,13 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ActionConstraints;
 using Microsoft.AspNetCore.Mvc.ApplicationModels;
-using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
 namespace Ixtetor.Galralin.AspNetCore;
-
-public static class GalralinHttpExtensions
-{
-    public static void AddGalralinHttp(this IServiceCollection services)
-    {
-        services.AddControllers(x =>
-        {
-            x.Conventions.Add(new ApplicationServiceConvention());
-            x.Filters.Add<GalralinHttpFilter>();
-        }).ConfigureApplicationPartManager(x => x.FeatureProviders.Add(new ApplicationServiceControllerFeatureProvider()));
-        services.AddAuthentication("X-User").AddScheme<AuthenticationSchemeOptions, UserHeaderAuthenticationHandler>("X-User", null);
-        services.AddSingleton<IAuthorizationPolicyProvider, PermissionPolicyProvider>();
-    }
-}
-
-public class ApplicationServiceControllerFeatureProvider : ControllerFeatureProvider
-{
-    protected override bool IsController(TypeInfo typeInfo)
-    {
-        return typeof(IApplicationService).IsAssignableFrom(typeInfo) && !typeInfo.IsAbstract;
-    }
-}
 
 public class ApplicationServiceConvention : IApplicationModelConvention
 {
@@ -82,10 +55,6 @@ public class GalralinHttpFilter : ActionFilterAttribute
         {
             context.Result = new ObjectResult(new { error = context.Exception.Message }) { StatusCode = status };
             context.ExceptionHandled = true;
-        }
-        if (context.Result is ObjectResult { Value: IRemoteStreamContent content })
-        {
-            context.Result = new FileStreamResult(content.GetStream(), content.ContentType) { FileDownloadName = content.FileName };
         }
     }
 }

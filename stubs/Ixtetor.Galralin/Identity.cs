@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixtetor.Galralin.Application.Dtos;
-using Ixtetor.Galralin.Identity;
 using Ixtetor.Galralin.Users;
 using Microsoft.Extensions.Configuration;
 

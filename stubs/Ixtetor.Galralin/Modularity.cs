@@ -21,7 +21,6 @@ public abstract class GalralinModule
     }
 }
 
-[AttributeUsage(AttributeTargets.Class)]
 public class DependsOnAttribute(params Type[] types) : Attribute
 {
     public Type[] Types { get; } = types;

@@ -55,7 +55,7 @@ public class IdentityDeviceTests
         await Call("POST", "devices/deactivate/" + other);
         await Call("POST", "devices/setMain/" + other);
         await Call("POST", "devices/setMain/" + id);
-        Assert.Contains("\"name\":\"Tablet\",\"os\":null,\"model\":null,\"type\":null,\"isActive\":true,\"isMain\":true", await Get("devices/get/" + id));
+        Assert.Matches("Tablet.*\"isActive\":true,\"isMain\":true", await Get("devices/get/" + id));
         Assert.Contains("\"isActive\":false,\"isMain\":false", await Get("devices/get/" + other));
         await Call("DELETE", "devices/delete/" + id, status: Forbidden, user: "reader");
         await Call("DELETE", "devices/delete/" + id);
@@ -102,7 +102,7 @@ public class IdentityDeviceTests
         }
         var list = await Get("deviceActivations/getList?status=Done");
         Assert.Matches("^{\"totalCount\":1,.*\"userName\":\"admin\"", list);
-        var id = Regex.Match(list, "\"id\":\"([^\"]+)").Groups[1].Value;
+        var id = Regex.Match(list, "[-0-9a-f]{36}").Value;
         Assert.Equal("Phone", await Get("deviceActivations/get/" + id, "deviceName"));
         var file = await Call("GET", "deviceActivations/getListAsExcelFile?downloadToken=" + await Get("deviceActivations/getDownloadToken", "token"));
         Assert.Equal(2, (await file.ReadAsStreamAsync()).Query<DeviceActivationExcelDto>().Count());

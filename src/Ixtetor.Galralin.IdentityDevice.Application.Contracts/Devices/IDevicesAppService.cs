@@ -13,6 +13,5 @@ public interface IDeviceActivationsAppService : IApplicationService
 
 public interface IDeviceSettingsAppService : IApplicationService
 {
-    Task<DeviceSettingDto> GetAsync();
     Task updateAsync(DeviceSettingDto input);
 }

@@ -8,12 +8,12 @@ namespace Ixtetor.Galralin.IdentityDevice.Devices;
 public interface IDeviceActivationRepository : IRepository<DeviceActivation, Guid>
 {
     Task<List<DeviceActivation>> GetListAsync(
-        string filterText = null, Guid? userId = null, string deviceId = null, string deviceName = null, string deviceOs = null,
-        string deviceModel = null, string deviceType = null, string refId = null, string status = null, DateTime? fromDate = null,
+        string filterText, Guid? userId, string deviceId, string deviceName, string deviceOs,
+        string deviceModel, string deviceType, string refId, string status, DateTime? fromDate = null,
         DateTime? toDate = null, string sorting = null, int maxResultCount = int.MaxValue, int skipCount = 0);
 
     Task<long> GetCountAsync(
-        string filterText = null, Guid? userId = null, string deviceId = null, string deviceName = null, string deviceOs = null,
-        string deviceModel = null, string deviceType = null, string refId = null, string status = null, DateTime? fromDate = null,
-        DateTime? toDate = null);
+        string filterText, Guid? userId, string deviceId, string deviceName, string deviceOs,
+        string deviceModel, string deviceType, string refId, string status, DateTime? fromDate,
+        DateTime? toDate);
 }

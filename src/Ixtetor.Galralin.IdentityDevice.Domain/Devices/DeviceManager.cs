@@ -5,9 +5,9 @@ namespace Ixtetor.Galralin.IdentityDevice.Devices;
 
 public class DeviceManager(IDeviceRepository deviceRepository)
 {
-    public virtual async Task<Device> CreateAsync(Guid userId, string deviceId, string name, string os, string model, string type, bool isActive, string otherInfo, string apnToken)
+    public virtual Task<Device> CreateAsync(Guid userId, string deviceId, string name, string os, string model, string type, bool isActive, string otherInfo, string apnToken)
     {
-        return await deviceRepository.InsertAsync(new Device
+        return deviceRepository.InsertAsync(new Device
         {
             UserId = userId, DeviceId = deviceId, Name = name, Os = os, Model = model, Type = type,
             IsActive = isActive, OtherInfo = otherInfo, ApnToken = apnToken, CreationTime = DateTime.Now

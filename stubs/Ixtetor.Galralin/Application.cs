@@ -1,4 +1,4 @@
-// Stand-in for Galralin's application layer: services, DTOs, AutoMapper, cache, stream content (sent as a file download), settings.
+// Stand-in for Galralin's application layer: services, DTOs, AutoMapper, cache, file content, settings.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

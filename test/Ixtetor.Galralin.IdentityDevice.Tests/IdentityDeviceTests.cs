@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -21,7 +20,7 @@ public class IdentityDeviceTests
 {
     private const string Admin = "3a0f0c6e-0000-4000-8000-000000000001";
     private readonly WebApplicationFactory<Program> _factory = new WebApplicationFactory<Program>()
-        .WithWebHostBuilder(x => x.UseSetting("ConnectionStrings:Default", $"Data Source={Path.GetTempPath()}{Guid.NewGuid()}.db"));
+        .WithWebHostBuilder(x => x.UseSetting("ConnectionStrings:Default", $"Data Source={Guid.NewGuid()}.db"));
 
     private async Task<HttpContent> Call(string method, string url, object body = null, HttpStatusCode status = OK, string user = "admin")
     {
@@ -66,14 +65,15 @@ public class IdentityDeviceTests
     [Fact]
     public async Task Device_lists_filter_sort_page_and_count_and_users_are_looked_up()
     {
-        await Create("Alpha", false);
+        await Create("Beta", false);
         var since = Uri.EscapeDataString(DateTime.Now.ToString("o"));
-        await Create("Beta");
+        await Create("Alpha");
+        var until = Uri.EscapeDataString(DateTime.Now.ToString("o"));
         await Create("Gamma", true, "3a0f0c6e-0000-4000-8000-000000000002");
-        Assert.Matches("^{\"totalCount\":3,.*\"userName\":\"reader\".*Gamma.*Beta.*Alpha", await Get("devices/getList"));
-        Assert.Equal("Beta,Alpha", Names(await Get("devices/getList?userId=" + Admin)));
-        Assert.Equal("Alpha", Names(await Get("devices/getList?isActive=false&filterText=lph")));
-        Assert.Equal("Gamma,Beta", Names(await Get("devices/getList?fromDate=" + since)));
+        Assert.Matches("^{\"totalCount\":3,.*\"userName\":\"reader\".*Gamma.*Alpha.*Beta", await Get("devices/getList"));
+        Assert.Equal("Alpha", Names(await Get("devices/getList?isActive=true&userId=" + Admin)));
+        Assert.Equal("Alpha", Names(await Get("devices/getList?filterText=lph")));
+        Assert.Equal("Alpha", Names(await Get($"devices/getList?fromDate={since}&toDate={until}")));
         Assert.Matches("^{\"totalCount\":3,.*\"name\":\"Beta\"[^{]*}]}$", await Get("devices/getList?sorting=Name&skipCount=1&maxResultCount=1"));
         Assert.Contains("\"apnToken\":\"apn-Gamma\"", await Get("devices/getFullInfoList?filterText=Gam"));
         Assert.Contains("\"Administrator\"", await Get("devices/getUserLookup"));
@@ -85,10 +85,11 @@ public class IdentityDeviceTests
     {
         await Create("Alpha");
         await Create("Beta");
+        await Create("Pi");
         await Call("GET", "devices/getListAsExcelFile?downloadToken=wrong", status: Forbidden);
-        var file = await Call("GET", $"devices/getListAsExcelFile?filterText=Bet&downloadToken={await Get("devices/getDownloadToken", "token")}", user: "");
+        var file = await Call("GET", $"devices/getListAsExcelFile?filterText=a&sorting=Name&downloadToken={await Get("devices/getDownloadToken", "token")}", user: "");
         Assert.Equal("Devices.xlsx", file.Headers.ContentDisposition.FileName);
-        Assert.Equal("Beta", (await file.ReadAsStreamAsync()).Query<DeviceExcelDto>().Single().Name);
+        Assert.Equal("Alpha,Beta", string.Join(",", (await file.ReadAsStreamAsync()).Query<DeviceExcelDto>().Select(x => x.Name)));
     }
 
     [Fact]

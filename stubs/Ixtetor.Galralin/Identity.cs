@@ -30,7 +30,7 @@ namespace Ixtetor.Galralin.Identity.Integration
 {
     public interface IIdentityUserIntegrationService
     {
-        Task<ListResultDto<UserData>> SearchAsync(UserLookupSearchInputDto input);
+        Task<PagedResultDto<UserData>> SearchAsync(UserLookupSearchInputDto input);
         Task<UserData> FindByIdAsync(Guid id);
     }
 
@@ -38,13 +38,13 @@ namespace Ixtetor.Galralin.Identity.Integration
     {
         public List<UserData> Users { get; } = configuration.GetSection("Users").Get<List<UserData>>() ?? new();
 
-        public Task<ListResultDto<UserData>> SearchAsync(UserLookupSearchInputDto input)
+        public Task<PagedResultDto<UserData>> SearchAsync(UserLookupSearchInputDto input)
         {
-            var filter = input.Filter ?? "";
-            return Task.FromResult(new ListResultDto<UserData>
+            var users = Users.Where(x => (x.UserName + " " + x.Name).Contains(input.Filter ?? "", StringComparison.OrdinalIgnoreCase)).ToList();
+            return Task.FromResult(new PagedResultDto<UserData>
             {
-                Items = Users.Where(x => (x.UserName + " " + x.Name).Contains(filter, StringComparison.OrdinalIgnoreCase))
-                    .Skip(input.SkipCount).Take(input.MaxResultCount).ToList()
+                TotalCount = users.Count,
+                Items = users.Skip(input.SkipCount).Take(input.MaxResultCount).ToList()
             });
         }
 

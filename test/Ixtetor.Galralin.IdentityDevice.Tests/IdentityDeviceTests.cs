@@ -76,7 +76,7 @@ public class IdentityDeviceTests
         Assert.Equal("Alpha", Names(await Get($"devices/getList?fromDate={since}&toDate={until}")));
         Assert.Matches("^{\"totalCount\":3,.*\"name\":\"Beta\"[^{]*}]}$", await Get("devices/getList?sorting=Name&skipCount=1&maxResultCount=1"));
         Assert.Contains("\"apnToken\":\"apn-Gamma\"", await Get("devices/getFullInfoList?filterText=Gam"));
-        Assert.Contains("\"Administrator\"", await Get("devices/getUserLookup"));
+        Assert.Matches("^{\"totalCount\":2,.*\"Administrator\"", await Get("devices/getUserLookup?maxResultCount=1"));
         Assert.Matches("^{\"totalCount\":1,.*\"Reader\"", await Get("deviceActivations/getUserLookup?filter=read"));
     }
 

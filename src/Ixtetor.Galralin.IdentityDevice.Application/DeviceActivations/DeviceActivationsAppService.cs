@@ -50,7 +50,7 @@ public class DeviceActivationsAppService : ApplicationService, IDeviceActivation
         }).ConfigureAwait(false);
         return new PagedResultDto<LookupDto<Guid?>>
         {
-            TotalCount = userLookupData.Items.Count(),
+            TotalCount = userLookupData.TotalCount,
             Items = userLookupData.Items.Select(x => new LookupDto<Guid?>
             {
                 Id = x.Id,

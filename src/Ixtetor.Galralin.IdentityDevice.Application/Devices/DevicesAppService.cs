@@ -47,7 +47,7 @@ public class DevicesAppService : ApplicationService, IDevicesAppService
 
         return new PagedResultDto<LookupDto<Guid?>>
         {
-            TotalCount = userList.Items.Count(),
+            TotalCount = userList.TotalCount,
             Items = userList.Items.Select(x => new LookupDto<Guid?>
             {
                 Id = x.Id,

@@ -89,12 +89,11 @@ public class DevicesAppService : ApplicationService, IDevicesAppService
             input.Type, input.IsActive, input.FromDate, input.ToDate,
             input.Sorting, input.MaxResultCount, input.SkipCount).ConfigureAwait(false);
 
-        var result = new PagedResultDto<DeviceFullInfoDto>
+        return new PagedResultDto<DeviceFullInfoDto>
         {
             TotalCount = totalCount,
             Items = ObjectMapper.Map<List<Device>, List<DeviceFullInfoDto>>(devices)
         };
-        return result;
     }
     
     protected virtual async Task MapDevicesUserAsync(PagedResultDto<DeviceDto> devices)
@@ -114,9 +113,8 @@ public class DevicesAppService : ApplicationService, IDevicesAppService
 
     public virtual async Task<DeviceDto> GetAsync(Guid id)
     {
-        var x = ObjectMapper;
         var device = await _deviceRepository.GetAsync(id).ConfigureAwait(false);
-        return x.Map<Device, DeviceDto>(device);
+        return ObjectMapper.Map<Device, DeviceDto>(device);
     }
 
     [Authorize("GalralinIdentity.Devices.Delete")]

@@ -62,28 +62,28 @@ public class DeviceActivationsAppService : ApplicationService, IDeviceActivation
     {
         var totalCount = await _deviceActivationRepository.GetCountAsync(
             input.FilterText, input.UserId, input.DeviceId, input.DeviceName, input.DeviceOs, input.DeviceModel, input.DeviceType, input.RefId, input.Status, input.FromDate, input.ToDate).ConfigureAwait(false);
-        List<DeviceActivation> DeviceActivations = await _deviceActivationRepository.GetListAsync(
+        var deviceActivations = await _deviceActivationRepository.GetListAsync(
             input.FilterText, input.UserId, input.DeviceId, input.DeviceName, input.DeviceOs, input.DeviceModel, input.DeviceType, input.RefId, input.Status, input.FromDate, input.ToDate, input.Sorting, input.MaxResultCount, input.SkipCount
             ).ConfigureAwait(false);
-        var DeviceActivationDtos = new PagedResultDto<DeviceActivationDto>
+        var deviceActivationDtos = new PagedResultDto<DeviceActivationDto>
         {
             TotalCount = totalCount,
-            Items = ObjectMapper.Map<List<DeviceActivation>, List<DeviceActivationDto>>(DeviceActivations)
+            Items = ObjectMapper.Map<List<DeviceActivation>, List<DeviceActivationDto>>(deviceActivations)
         };
-        await MapDeviceActivationsUserAsync(DeviceActivationDtos).ConfigureAwait(false);
-        return DeviceActivationDtos;
+        await MapDeviceActivationsUserAsync(deviceActivationDtos).ConfigureAwait(false);
+        return deviceActivationDtos;
     }
 
-    protected virtual async Task MapDeviceActivationsUserAsync(PagedResultDto<DeviceActivationDto> DeviceActivations)
+    protected virtual async Task MapDeviceActivationsUserAsync(PagedResultDto<DeviceActivationDto> deviceActivations)
     {
-        foreach (var DeviceActivation in DeviceActivations.Items)
+        foreach (var deviceActivation in deviceActivations.Items)
         {
-            if (DeviceActivation.UserId != Guid.Empty)
+            if (deviceActivation.UserId != Guid.Empty)
             {
-                var user = await _identityUserIntegrationService.FindByIdAsync(DeviceActivation.UserId).ConfigureAwait(false);
+                var user = await _identityUserIntegrationService.FindByIdAsync(deviceActivation.UserId).ConfigureAwait(false);
                 if (user != null)
                 {
-                    DeviceActivation.UserName = user.UserName;
+                    deviceActivation.UserName = user.UserName;
                 }
             }
         }
@@ -104,13 +104,13 @@ public class DeviceActivationsAppService : ApplicationService, IDeviceActivation
     [AllowAnonymous]
     public virtual async Task<IRemoteStreamContent> GetListAsExcelFileAsync(DeviceActivationExcelDownloadDto input)
     {
-        var downloadToken = await _excelDownloadTokenCache.GetAsync(input.DownloadToken).ConfigureAwait(false);
-        if (downloadToken == null || input.DownloadToken != downloadToken.Token)
+        var cacheItem = await _excelDownloadTokenCache.GetAsync(input.DownloadToken).ConfigureAwait(false);
+        if (cacheItem == null || input.DownloadToken != cacheItem.Token)
         {
             throw new GalralinAuthorizationException("Invalid download token: " + input.DownloadToken);
         }
 
-        var DeviceActivations = await _deviceActivationRepository.GetListAsync(
+        var deviceActivations = await _deviceActivationRepository.GetListAsync(
             input.FilterText,
             input.UserId,
             input.DeviceId,
@@ -122,7 +122,7 @@ public class DeviceActivationsAppService : ApplicationService, IDeviceActivation
             input.Status).ConfigureAwait(false);
 
         var memoryStream = new MemoryStream();
-        await memoryStream.SaveAsAsync(ObjectMapper.Map<List<DeviceActivation>, List<DeviceActivationExcelDto>>(DeviceActivations)).ConfigureAwait(false);
+        await memoryStream.SaveAsAsync(ObjectMapper.Map<List<DeviceActivation>, List<DeviceActivationExcelDto>>(deviceActivations)).ConfigureAwait(false);
         memoryStream.Seek(0, SeekOrigin.Begin);
 
         return new RemoteStreamContent(memoryStream, "DeviceActivations.xlsx", "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet");
